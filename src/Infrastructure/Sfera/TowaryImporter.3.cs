@@ -1,0 +1,20 @@
+using SubiektGTTools.Domain.Models;
+using SubiektGTTools.Infrastructure.Abstractions;
+using SubiektGTTools.Infrastructure.Database;
+using SubiektGTTools.Infrastructure.Diagnostics;
+using SubiektGTTools.Infrastructure.Reports;
+using SubiektGTTools.Infrastructure.Interop;
+using SubiektGTTools.Infrastructure.Settings;
+
+namespace SubiektGTTools.Infrastructure.Sfera
+{
+    public partial class TowaryImporter
+    {
+        public void DodajTowar(dynamic towary, ProcessedRecord towar)
+        {
+            // Uses the default import key and default handling for existing records; the shared
+            // add-or-update routine interprets both.
+            DodajLubAktualizujTowar(towary, towar, default(KluczImportu), default(IstniejacyRekordZachowanie));
+        }
+    }
+}
