@@ -2,6 +2,7 @@ using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using SubiektGTTools.Application.Services;
 using SubiektGTTools.Platforma;
+using SubiektTools.Core.Interfaces;
 
 namespace SubiektGTTools;
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Data.SqlClient;
 using Serilog;
-using SubiektTools.Core.Services;
+using SubiektTools.Core.Interfaces;
 
 namespace SubiektGTTools.Application.Services;
 

@@ -3,7 +3,7 @@ using SubiektGTTools.Infrastructure.Sfera;
 using Serilog;
 using System;
 
-namespace SubiektGTTools.Infrastructure.Importers
+namespace SubiektGTTools.Infrastructure.Sfera
 {
     public class SkladnikiImporter
     {

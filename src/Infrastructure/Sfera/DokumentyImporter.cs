@@ -145,7 +145,7 @@ UNION SELECT tw_PodstKodKresk FROM tw__Towar WHERE tw_PodstKodKresk IN @paczka";
                     ? WczytajStawkiVat()
                     : new List<StawkaVat>();
 
-                dm = _sferaService.Subiekt.SuDokumentyManager.WczytajDokument(dokumentId);
+                dm = ((dynamic)_sferaService.Subiekt!).SuDokumentyManager.WczytajDokument(dokumentId);
                 foreach (ProcessedRecord p in pozycje)
                 {
                     dynamic poz = null;

@@ -20,7 +20,7 @@ public partial class TowaryImporter
         try
         {
             int? twId = null;
-            var conn = dd.Connection;
+            var conn = _sferaService.Connection;
 
             // No options means no cleanup at all.
             opcje ??= new CleanupOptions(false, false, false, false, false, false, false, false);

@@ -1,10 +1,4 @@
 using SubiektGTTools.Domain.Models;
-using SubiektGTTools.Infrastructure.Abstractions;
-using SubiektGTTools.Infrastructure.Database;
-using SubiektGTTools.Infrastructure.Diagnostics;
-using SubiektGTTools.Infrastructure.Reports;
-using SubiektGTTools.Infrastructure.Interop;
-using SubiektGTTools.Infrastructure.Settings;
 
 namespace SubiektGTTools.Infrastructure.Sfera
 {

@@ -146,33 +146,33 @@ public partial class TowaryImporter
             }
 
             // Cechy
-            if (towar.tw_Cechy != null && ConnectionManager.Connection != null)
+            if (towar.tw_Cechy != null && _sferaService.Connection != null)
             {
                 // Each id is looked up separately. A failing id adds a warning, and the remaining
                 // ids are still added.
                 var parts = towar.tw_Cechy.Split(',');
                 foreach (var idStr in parts)
                 {
-                    try { tw.Cechy.Dodaj(ZwrocCeche(idStr.Trim(), ConnectionManager.Connection)); }
+                    try { tw.Cechy.Dodaj(ZwrocCeche(idStr.Trim(), _sferaService.Connection)); }
                     catch (Exception ex) { towar.WynikUwagi += "problem z cechą " + idStr + ","; Log.Warning(ex, "Cecha"); }
                 }
             }
             
             // Id grupy
-            if (!string.IsNullOrEmpty(towar.tw_Grupa) && ConnectionManager.Connection != null)
+            if (!string.IsNullOrEmpty(towar.tw_Grupa) && _sferaService.Connection != null)
             {
                 // Only the last segment of a group path is looked up, so "Food > Dairy > Milk"
                 // resolves "Milk". A value without '>' is used whole after trimming. A lookup
                 // exception here abandons the record.
                 var parts = towar.tw_Grupa.Split('>');
                 var lastPart = parts[parts.Length - 1].Trim();
-                tw.GrupaId = ZwrocGrupe(lastPart, ConnectionManager.Connection);
+                tw.GrupaId = ZwrocGrupe(lastPart, _sferaService.Connection);
             }
 
             // --- Pola rozszerzone znane z definicji ---
             foreach (var (pwpId, wartosc) in towar.PolaRozszerzoneById)
             {
-                var def = _katalog.ZnajdzPoPwpId(pwpId);
+                var def = _extendedFieldsService.ZnajdzPoPwpId(pwpId);
                 // An unknown pwp_Id adds a warning and skips that field. An empty value leaves the
                 // field untouched, and the magic value clears it.
                 if (def is null) { towar.WynikUwagi += $"PoleRozszerzone[pwp_Id={pwpId}] nieznane,"; continue; }

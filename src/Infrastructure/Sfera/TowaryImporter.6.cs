@@ -10,8 +10,6 @@ namespace SubiektGTTools.Infrastructure.Sfera
 {
     public partial class TowaryImporter
     {
-        private ILookupService _lookupService;
-
         /// <summary>
         /// Each field is resolved on its own, so one failure never stops the rest. A blank source
         /// value leaves the tw field untouched. An unknown symbol adds "Name[symbol] nieznany," to

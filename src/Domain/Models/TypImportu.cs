@@ -1,0 +1,7 @@
+namespace SubiektGTTools.Domain.Models;
+
+public enum TypImportu
+{
+    Towary,
+    Kontrahenci
+}
