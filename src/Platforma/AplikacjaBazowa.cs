@@ -24,6 +24,15 @@ public abstract class AplikacjaBazowa : System.Windows.Application
         services.AddSingleton(profil);
         RejestrujSystem(services);
         Uslugi = services.BuildServiceProvider();
+
+        MainWindow = new OknoGlowne(profil,
+            Uslugi.GetRequiredService<ISferaService>(),
+            Uslugi.GetRequiredService<IImporterSystemu>(),
+            Uslugi.GetRequiredService<Application.Services.IExtendedFieldsService>(),
+            Uslugi.GetRequiredService<IKatalogPol>(),
+            Uslugi.GetRequiredService<Application.Services.IExportDanychService>(),
+            Uslugi.GetRequiredService<IPomocSystemu>());
+        MainWindow.Show();
     }
 
     protected override void OnExit(ExitEventArgs e)
