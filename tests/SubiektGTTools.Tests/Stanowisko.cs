@@ -55,6 +55,25 @@ public sealed class Stanowisko : IDisposable
         return c;
     }
 
+    /// <summary>Obiekt Subiekt stand-inu Sfery, ten sam, którego używa SferaService.</summary>
+    public dynamic Subiekt => Gt.Uruchom(1, 256);
+
+    /// <summary>Towar zapisany przez Sferę (jak istniejący w Subiekcie); zwraca jego Id.</summary>
+    public int Towar(string symbol, int rodzaj = 1, Action<dynamic>? ustaw = null)
+    {
+        var t = Subiekt.Towary.Dodaj(rodzaj);
+        t.Symbol = symbol;
+        ustaw?.Invoke(t);
+        t.Zapisz();
+        return t.Id;
+    }
+
+    public T Skalar<T>(string sql, object? param = null)
+    {
+        using var baza = Baza();
+        return baza.ExecuteScalar<T>(sql, param)!;
+    }
+
     public void Sql(string sql, object? param = null)
     {
         using var baza = Baza();
