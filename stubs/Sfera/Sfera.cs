@@ -139,6 +139,12 @@ public abstract class Kartoteka : ObiektSfery
     public Kolekcja Cechy { get; internal set; } = new("Id");
 
     public void Zamknij() { }
+
+    /// <summary>Zapisany obiekt po Id albo po symbolu.</summary>
+    internal static T? Szukaj<T>(Dictionary<int, T> zapisane, object klucz) where T : Kartoteka
+        => klucz is string symbol
+            ? zapisane.Values.FirstOrDefault(x => Equals(x.Pola.GetValueOrDefault("Symbol"), symbol))
+            : zapisane.GetValueOrDefault(Convert.ToInt32(klucz));
 }
 
 public class Towar : Kartoteka
@@ -206,12 +212,7 @@ public class Towary(GT gt)
 
     /// <summary>Zapisany towar po Id lub symbolu; nieznany — błąd jak w Sferze.</summary>
     public Towar Wczytaj(object klucz)
-    {
-        var t = klucz is string symbol
-            ? _zapisane.Values.FirstOrDefault(x => Equals(x.Pola.GetValueOrDefault("Symbol"), symbol))
-            : _zapisane.GetValueOrDefault(Convert.ToInt32(klucz));
-        return t?.Kopia() ?? throw ObiektSfery.Wyjatek($"Nie można wczytać towaru {klucz}.", 0x80020009);
-    }
+        => Kartoteka.Szukaj(_zapisane, klucz)?.Kopia() ?? throw ObiektSfery.Wyjatek($"Nie można wczytać towaru {klucz}.", 0x80020009);
 
     internal void Zapisz(Towar t)
     {
@@ -319,12 +320,7 @@ public class Kontrahenci(GT gt)
     public Kontrahent Dodaj() => new(this);
 
     public Kontrahent Wczytaj(object klucz)
-    {
-        var k = klucz is string symbol
-            ? _zapisane.Values.FirstOrDefault(x => Equals(x.Pola.GetValueOrDefault("Symbol"), symbol))
-            : _zapisane.GetValueOrDefault(Convert.ToInt32(klucz));
-        return k?.Kopia() ?? throw ObiektSfery.Wyjatek($"Nie można wczytać kontrahenta {klucz}.", 0x80020009);
-    }
+        => Kartoteka.Szukaj(_zapisane, klucz)?.Kopia() ?? throw ObiektSfery.Wyjatek($"Nie można wczytać kontrahenta {klucz}.", 0x80020009);
 
     internal void Zapisz(Kontrahent k)
     {
