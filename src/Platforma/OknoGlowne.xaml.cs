@@ -35,15 +35,16 @@ public partial class OknoGlowne : Window
         _katalog = katalog;
         _eksport = eksport;
         _pomoc = pomoc;
+        // Styl przycisków przed InitializeComponent, żeby objął wszystkie przyciski okna.
+        var przycisk = new Style(typeof(Button));
+        przycisk.Setters.Add(new Setter(BackgroundProperty, Pedzel(profil.KolorAkcentu)));
+        Resources[typeof(Button)] = przycisk;
         InitializeComponent();
 
         Title = profil.Nazwa;
         NaglowekTekst.Text = profil.NaglowekOkna;
         Naglowek.Background = Pedzel(profil.KolorNaglowka);
         OpisTekst.Text = profil.Opis;
-        var przycisk = new Style(typeof(Button));
-        przycisk.Setters.Add(new Setter(BackgroundProperty, Pedzel(profil.KolorAkcentu)));
-        Resources[typeof(Button)] = przycisk;
     }
 
     private static Brush Pedzel(string kolor) => (Brush)new BrushConverter().ConvertFromString(kolor)!;
