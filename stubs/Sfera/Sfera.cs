@@ -21,6 +21,12 @@ public class ObiektSfery : DynamicObject
         return true;
     }
 
+    internal T KopiujPolaDo<T>(T cel) where T : ObiektSfery
+    {
+        foreach (var (k, v) in Pola) cel.Pola[k] = v;
+        return cel;
+    }
+
     internal T Wartosc<T>(string nazwa) => Pola.TryGetValue(nazwa, out var v) && v is not null ? (T)Convert.ChangeType(v, typeof(T)) : default!;
 
     internal static COMException Wyjatek(string komunikat, uint kod) => new(komunikat, unchecked((int)kod));
@@ -33,12 +39,7 @@ public class Element : ObiektSfery
 
     public void Usun() => Wlasciciel!.Elementy.Remove(this);
 
-    internal Element Kopia(Kolekcja wlasciciel)
-    {
-        var e = new Element { Wlasciciel = wlasciciel };
-        foreach (var (k, v) in Pola) e.Pola[k] = v;
-        return e;
-    }
+    internal Element Kopia(Kolekcja wlasciciel) => KopiujPolaDo(new Element { Wlasciciel = wlasciciel });
 }
 
 /// <summary>
@@ -176,7 +177,7 @@ public class Towar : Kartoteka
             Id = Id, PoleWlasne = new(PoleWlasne), Cechy = Cechy.Kopia(), KodyKreskowe = KodyKreskowe.Kopia(),
             Miary = Miary.Kopia(), Zdjecia = Zdjecia.Kopia(), Skladniki = Skladniki.Kopia(), Ceny = new Ceny()
         };
-        foreach (var (k, v) in Pola) t.Pola[k] = v;
+        KopiujPolaDo(t);
         foreach (var p in Ceny.Poziomy) t.Ceny.Poziomy.Add(p.Kopia(null!));
         return t;
     }
@@ -282,8 +283,7 @@ public class Kontrahent : Kartoteka
     internal Kontrahent Kopia()
     {
         var k = new Kontrahent(_kontrahenci) { Id = Id, PoleWlasne = new(PoleWlasne), Cechy = Cechy.Kopia(), Telefony = Telefony.Kopia(), Rachunki = Rachunki.Kopia() };
-        foreach (var (n, v) in Pola) k.Pola[n] = v;
-        return k;
+        return KopiujPolaDo(k);
     }
 }
 
@@ -327,10 +327,14 @@ public class Kontrahenci(GT gt)
         using var baza = gt.Baza();
         if (k.Id == 0) k.Id = Towary.NastepneId(baza, "SELECT MAX(kh_Id) FROM kh__Kontrahent", _zapisane.Keys);
 
+        // Rachunek z poprzedniego zapisu (domyślny w wierszu kontrahenta) jest zastępowany pierwszym z kolekcji.
+        using (var usun = baza.CreateCommand())
+        {
+            usun.CommandText = "DELETE FROM rb__RachBankowy WHERE rb_Id = (SELECT kh_DomyslnyRachBankowyId FROM kh__Kontrahent WHERE kh_Id = @id)";
+            usun.Parameters.AddWithValue("@id", k.Id);
+            usun.ExecuteNonQuery();
+        }
         int? rachunekId = null;
-        var poprzedni = _zapisane.GetValueOrDefault(k.Id)?.Pola.GetValueOrDefault("RachunekId");
-        if (poprzedni is not null) Towary.Zastap(baza, "rb__RachBankowy", "rb_Id", (int)poprzedni, []);
-        k.Pola.Remove("RachunekId");
         if (k.Rachunki.Elementy.FirstOrDefault() is { } rachunek)
         {
             using var cmd = baza.CreateCommand();
@@ -338,7 +342,6 @@ public class Kontrahenci(GT gt)
             cmd.Parameters.AddWithValue("@nazwa", rachunek.Pola.GetValueOrDefault("Nazwa") ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@numer", rachunek.Pola.GetValueOrDefault("Numer") ?? DBNull.Value);
             rachunekId = (int)(long)cmd.ExecuteScalar()!;
-            k.Pola["RachunekId"] = rachunekId;
         }
 
         var wiersz = Kolumny.Where(p => k.Pola.ContainsKey(p.Key)).ToDictionary(p => p.Value, p => k.Pola[p.Key]);

@@ -156,7 +156,7 @@ public sealed class SerwerTds : IDisposable
                 switch (t)
                 {
                     case 0x01:
-                        wykonawca.Wykonaj(Encoding.Unicode.GetString(dane, NaglowkiDlugosc(dane), dane.Length - NaglowkiDlugosc(dane)),
+                        wykonawca.Wykonaj(Encoding.Unicode.GetString(dane.AsSpan(NaglowkiDlugosc(dane))),
                             new Dictionary<string, object?>(), zapis, rpc: false);
                         break;
                     case 0x03:

@@ -50,9 +50,7 @@ public class ImportTests
     public void J3_KontrahentDopasowanyPoNipIeZakladanyNowy()
     {
         using var s = new Stanowisko();
-        var istniejacy = s.Subiekt.Kontrahenci.Dodaj();
-        istniejacy.Symbol = "ABC"; istniejacy.NIP = "1234567890"; istniejacy.Nazwa = "Stara";
-        istniejacy.Zapisz();
+        var id = s.Kontrahent("ABC", k => { k.NIP = "1234567890"; k.Nazwa = "Stara"; });
 
         var zmiana = new ProcessedRecord { adr_Nip = "123-456-78-90", adr_Nazwa = "Nowa nazwa", adr_Telefon = "600100200" };
         s.Importer.ImportujKontrahenta(zmiana, KluczImportu.Nip, IstniejacyRekordZachowanie.Aktualizuj, BezCzyszczenia, true);
@@ -60,8 +58,8 @@ public class ImportTests
         s.Importer.ImportujKontrahenta(nowy, KluczImportu.Nip, IstniejacyRekordZachowanie.Aktualizuj, BezCzyszczenia, true);
 
         Assert.True(zmiana.WynikSukces, zmiana.WynikUwagi);
-        Assert.Equal(("Nowa nazwa", "600100200"), (s.Skalar<string>("SELECT adr_Nazwa FROM adr__Ewid WHERE adr_IdObiektu = @id", new { id = (int)istniejacy.Id }),
-            s.Skalar<string>("SELECT adr_Telefon FROM adr__Ewid WHERE adr_IdObiektu = @id", new { id = (int)istniejacy.Id })));
+        Assert.Equal(("Nowa nazwa", "600100200"), (s.Skalar<string>("SELECT adr_Nazwa FROM adr__Ewid WHERE adr_IdObiektu = @id", new { id }),
+            s.Skalar<string>("SELECT adr_Telefon FROM adr__Ewid WHERE adr_IdObiektu = @id", new { id })));
         Assert.True(nowy.WynikSukces, nowy.WynikUwagi);
         Assert.Equal("Grupa?,", nowy.WynikUwagi);
         Assert.Equal(2L, s.Skalar<long>("SELECT COUNT(*) FROM kh__Kontrahent"));

@@ -18,7 +18,7 @@ public class PolaczenieTests
     {
         var gt = new InsERT.GT { PolaczenieOleDb = "Data Source=127.0.0.1,1;Initial Catalog=Firma;User ID=sa;Password=x;Connect Timeout=3" };
         var sfera = new SferaService();
-        typeof(SferaService).GetField("_gt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(sfera, gt);
+        Stanowisko.WstawGt(sfera, gt);
         Assert.False(sfera.Connect());
         Assert.False(sfera.IsConnected);
         Assert.False(string.IsNullOrEmpty(sfera.LastError));

@@ -15,9 +15,7 @@ public class RegulyTests
     {
         using var s = new Stanowisko();
         s.Towar("A");
-        var kh = s.Subiekt.Kontrahenci.Dodaj();
-        kh.Symbol = "K";
-        kh.Zapisz();
+        s.Kontrahent("K");
 
         var towar = new ProcessedRecord { tw_Symbol = "A", tw_Nazwa = "zmiana" };
         s.Importer.ImportujTowar(towar, KluczImportu.SymbolTowaru, IstniejacyRekordZachowanie.PomijWiersz, BezCzyszczenia, true);
@@ -62,10 +60,7 @@ public class RegulyTests
         {
             t.Cechy.Dodaj(5); t.Zdjecia.Dodaj("a.jpg"); t.KodyKreskowe.Dodaj("K1"); t.Skladniki.Dodaj("X"); t.Miary.Dodaj("opak");
         });
-        var kh = s.Subiekt.Kontrahenci.Dodaj();
-        kh.Symbol = "K";
-        kh.Telefony.Dodaj("1"); kh.Telefony.Dodaj("2"); kh.Cechy.Dodaj(3);
-        kh.Zapisz();
+        s.Kontrahent("K", k => { k.Telefony.Dodaj("1"); k.Telefony.Dodaj("2"); k.Cechy.Dodaj(3); });
         var wszystko = new CleanupOptions(true, true, true, true, true, false, true, true);
 
         var towar = new ProcessedRecord { tw_Symbol = "T" };

@@ -34,7 +34,7 @@ public sealed class Stanowisko : IDisposable
             PolaczenieOleDb = $"Provider=SQLOLEDB.1;Data Source=127.0.0.1,{Serwer.Port};Initial Catalog=Firma;User ID=sa;Password=x"
         };
         ustaw?.Invoke(Gt);
-        typeof(SferaService).GetField("_gt", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(Sfera, Gt);
+        WstawGt(Sfera, Gt);
         Assert.True(Sfera.Connect(), Sfera.LastError);
 
         PolaRozszerzone = new ExtendedFieldsService(Sfera);
@@ -46,6 +46,10 @@ public sealed class Stanowisko : IDisposable
             new SkladnikiImporter(),
             Slowniki);
     }
+
+    /// <summary>Stand-in Sfery w polu _gt usługi, w miejsce aktywacji COM, której Linux nie ma.</summary>
+    public static void WstawGt(SferaService sfera, InsERT.GT gt)
+        => typeof(SferaService).GetField("_gt", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(sfera, gt);
 
     /// <summary>Bezpośredni dostęp do pliku bazy, do danych testu.</summary>
     public SqliteConnection Baza()
@@ -66,6 +70,16 @@ public sealed class Stanowisko : IDisposable
         ustaw?.Invoke(t);
         t.Zapisz();
         return t.Id;
+    }
+
+    /// <summary>Kontrahent zapisany przez Sferę; zwraca jego Id.</summary>
+    public int Kontrahent(string symbol, Action<dynamic>? ustaw = null)
+    {
+        var k = Subiekt.Kontrahenci.Dodaj();
+        k.Symbol = symbol;
+        ustaw?.Invoke(k);
+        k.Zapisz();
+        return k.Id;
     }
 
     public T Skalar<T>(string sql, object? param = null)
