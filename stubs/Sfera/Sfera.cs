@@ -159,6 +159,15 @@ public class Towar : Kartoteka
         Pola["Aktywny"] = true;
         Pola["SprzedazVatId"] = 100001;
         foreach (var id in towary.Gt.PoziomyCen) Ceny.Poziomy.Add(new Element { Pola = { ["Id"] = id } });
+        Skladniki = new Kolekcja("Symbol", e =>
+        {
+            // Składnikiem kompletu może być tylko towar, który jest w bazie.
+            using var baza = towary.Gt.Baza();
+            using var cmd = baza.CreateCommand();
+            cmd.CommandText = "SELECT COUNT(*) FROM tw__Towar WHERE tw_Symbol = @symbol";
+            cmd.Parameters.AddWithValue("@symbol", e.Pola["Symbol"]);
+            if ((long)cmd.ExecuteScalar()! == 0) throw ObiektSfery.Wyjatek("Nieznany towar.", 0x80070057);
+        });
     }
 
     public int Rodzaj { get; }
@@ -166,7 +175,7 @@ public class Towar : Kartoteka
     public Kolekcja Miary { get; private set; } = new("Nazwa");
     public Ceny Ceny { get; private set; } = new();
     public Kolekcja Zdjecia { get; private set; } = new("Plik");
-    public Kolekcja Skladniki { get; private set; } = new("Symbol");
+    public Kolekcja Skladniki { get; private set; }
 
     public void Zapisz() => _towary.Zapisz(this);
 

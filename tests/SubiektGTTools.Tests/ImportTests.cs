@@ -72,12 +72,17 @@ public class ImportTests
         s.Towar("KPL", rodzaj: 8);
         s.Towar("SKL");
         var rekord = new ProcessedRecord { sk_SymbolKomplet = "KPL", sk_SymbolSkladnik = "SKL", sk_Ilosc = 0 };
+        var brak = new ProcessedRecord { sk_SymbolKomplet = "KPL", sk_SymbolSkladnik = "BRAK", sk_Ilosc = 1 };
 
         s.Importer.DodajSkladnikKompletu(rekord);
+        s.Importer.DodajSkladnikKompletu(brak);
 
         Assert.True(rekord.WynikSukces, rekord.WynikUwagi);
-        var skladnik = s.Subiekt.Towary.Wczytaj("KPL").Skladniki.Element(1);
-        Assert.Equal(("SKL", 1m), ((string)skladnik.Symbol, (decimal)skladnik.Ilosc));
+        Assert.False(brak.WynikSukces);
+        Assert.StartsWith("Błąd dodawania składnika", brak.WynikUwagi);
+        var skladniki = s.Subiekt.Towary.Wczytaj("KPL").Skladniki;
+        Assert.Equal(1, skladniki.Liczba);
+        Assert.Equal(("SKL", 1m), ((string)skladniki.Element(1).Symbol, (decimal)skladniki.Element(1).Ilosc));
     }
 
     /// <summary>Dokumenty, towary z kodami i stawki VAT do zadań na pozycjach dokumentu.</summary>

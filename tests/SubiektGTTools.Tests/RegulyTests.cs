@@ -56,6 +56,7 @@ public class RegulyTests
     public void Czyszczenie_OproznaKolekcjePrzedZapisem()
     {
         using var s = new Stanowisko();
+        s.Towar("X");
         s.Towar("T", ustaw: t =>
         {
             t.Cechy.Dodaj(5); t.Zdjecia.Dodaj("a.jpg"); t.KodyKreskowe.Dodaj("K1"); t.Skladniki.Dodaj("X"); t.Miary.Dodaj("opak");
