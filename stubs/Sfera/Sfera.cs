@@ -107,6 +107,16 @@ public class GT
         c.Open();
         return c;
     }
+
+    /// <summary>Pierwsza kolumna pierwszego wiersza zapytania z jednym parametrem @w.</summary>
+    internal object? Skalar(string sql, object? wartosc)
+    {
+        using var baza = Baza();
+        using var cmd = baza.CreateCommand();
+        cmd.CommandText = sql;
+        cmd.Parameters.AddWithValue("@w", wartosc);
+        return cmd.ExecuteScalar();
+    }
 }
 
 public class Subiekt
@@ -162,11 +172,8 @@ public class Towar : Kartoteka
         Skladniki = new Kolekcja("Symbol", e =>
         {
             // Składnikiem kompletu może być tylko towar, który jest w bazie.
-            using var baza = towary.Gt.Baza();
-            using var cmd = baza.CreateCommand();
-            cmd.CommandText = "SELECT COUNT(*) FROM tw__Towar WHERE tw_Symbol = @symbol";
-            cmd.Parameters.AddWithValue("@symbol", e.Pola["Symbol"]);
-            if ((long)cmd.ExecuteScalar()! == 0) throw ObiektSfery.Wyjatek("Nieznany towar.", 0x80070057);
+            if ((long)towary.Gt.Skalar("SELECT COUNT(*) FROM tw__Towar WHERE tw_Symbol = @w", e.Pola["Symbol"])! == 0)
+                throw ObiektSfery.Wyjatek("Nieznany towar.", 0x80070057);
         });
     }
 
@@ -384,11 +391,8 @@ public class Dokument
         Pozycje = new Kolekcja("TowarId", e =>
         {
             // Nowa pozycja: ilość 1 i stawka VAT sprzedaży towaru.
-            using var baza = gt.Baza();
-            using var cmd = baza.CreateCommand();
-            cmd.CommandText = "SELECT tw_IdVatSp FROM tw__Towar WHERE tw_Id = @id";
-            cmd.Parameters.AddWithValue("@id", e.Pola["TowarId"]);
-            e.Pola["VatId"] = cmd.ExecuteScalar() is long vat ? (int)vat : throw ObiektSfery.Wyjatek("Nieznany towar.", 0x80070057);
+            e.Pola["VatId"] = gt.Skalar("SELECT tw_IdVatSp FROM tw__Towar WHERE tw_Id = @w", e.Pola["TowarId"]) is long vat
+                ? (int)vat : throw ObiektSfery.Wyjatek("Nieznany towar.", 0x80070057);
             e.Pola["IloscJm"] = 1m;
         });
         foreach (var p in manager.ZapisanePozycje(id)) Pozycje.Elementy.Add(p.Kopia(Pozycje));
@@ -414,11 +418,8 @@ public class SuDokumentyManager(GT gt)
 
     public Dokument WczytajDokument(int id)
     {
-        using var baza = gt.Baza();
-        using var cmd = baza.CreateCommand();
-        cmd.CommandText = "SELECT COUNT(*) FROM dok__Dokument WHERE dok_Id = @id";
-        cmd.Parameters.AddWithValue("@id", id);
-        if ((long)cmd.ExecuteScalar()! == 0) throw ObiektSfery.Wyjatek($"Nie można wczytać dokumentu {id}.", 0x80020009);
+        if ((long)gt.Skalar("SELECT COUNT(*) FROM dok__Dokument WHERE dok_Id = @w", id)! == 0)
+            throw ObiektSfery.Wyjatek($"Nie można wczytać dokumentu {id}.", 0x80020009);
         return new Dokument(this, id, gt);
     }
 
