@@ -93,7 +93,7 @@ public class ExportDanychService : IExportDanychService
         Towar("tw_ZakupJmPrzelicznik",  null,                 TowaryJoins.None);
 
         // --- Cechy (agregacja do jednej kolumny) ------------------------
-        Towar("tw_Cechy",               "(SELECT STUFF((SELECT ', ' + sc2.ctw_Nazwa FROM tw_CechaTw ct2 JOIN sl_CechaTw sc2 ON ct2.cht_IdCecha = sc2.ctw_Id WHERE ct2.cht_IdTowar = t.tw_Id FOR XML PATH('')), 1, 2, ''))", TowaryJoins.None);
+        Towar("tw_Cechy",               "(SELECT STUFF((SELECT ', ' + sc2.ctw_Nazwa FROM tw_CechaTw ct2 JOIN sl_CechaTw sc2 ON ct2.cht_IdCecha = sc2.ctw_Id WHERE ct2.cht_IdTowar = t.tw_Id FOR XML PATH(''), TYPE).value('.', 'nvarchar(max)'), 1, 2, ''))", TowaryJoins.None);
 
         // --- Zdjecie (BINARY – pomijamy) ------------------------------
         Towar("tw_ZdjecieGlowne",       null,                 TowaryJoins.None);

@@ -129,22 +129,23 @@ public class ExtendedFieldsService : IExtendedFieldsService
         try
         {
             // Only rows of this object type are loaded, ordered by name.
-            var pola = (await conn.QueryAsync<ExtendedFieldDef>(
+            var pola = (await conn.QueryAsync<ExtendedFieldDef>(new CommandDefinition(
                 """
                 SELECT pwp_Id AS PwpId, pwp_Pole AS Pole, pwp_Nazwa AS Nazwa, pwp_Typ AS Typ
                 FROM pw_Pole
                 WHERE pwp_TypObiektu = -14
                 ORDER BY pwp_Nazwa
-                """
+                """, cancellationToken: ct)
             )).ToList();
 
             lock (_lock) _pola = pola;
             Log.Information("Wczytano {N} pól rozszerzonych dla obiektu Towar", pola.Count);
             return pola;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            // Any failure leaves an empty cache, so the import runs without extended fields.
+            // Any failure but a cancellation leaves an empty cache, so the import runs without
+            // extended fields.
             Log.Warning(ex, "Nie udało się wczytać pól rozszerzonych z pw_Pole — kontynuuję bez nich");
             lock (_lock) _pola = [];
             return [];
@@ -162,20 +163,20 @@ public class ExtendedFieldsService : IExtendedFieldsService
 
         try
         {
-            var pola = (await conn.QueryAsync<ExtendedFieldDef>(
+            var pola = (await conn.QueryAsync<ExtendedFieldDef>(new CommandDefinition(
                 """
                 SELECT pwp_Id AS PwpId, pwp_Pole AS Pole, pwp_Nazwa AS Nazwa, pwp_Typ AS Typ
                 FROM pw_Pole
                 WHERE pwp_TypObiektu = -12
                 ORDER BY pwp_Nazwa
-                """
+                """, cancellationToken: ct)
             )).ToList();
 
             lock (_lock) _polaKontrahenci = pola;
             Log.Information("Wczytano {N} pól rozszerzonych dla obiektu Kontrahent", pola.Count);
             return pola;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Log.Warning(ex, "Nie udało się wczytać pól rozszerzonych kontrahenta z pw_Pole — kontynuuję bez nich");
             lock (_lock) _polaKontrahenci = [];

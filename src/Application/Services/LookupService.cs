@@ -15,7 +15,7 @@ public class LookupService : ILookupService
     private readonly IGtSferaService _sfera;
     /// <summary>
     /// Keys compare case-insensitively, so "pl" and "PL" share one entry. Misses are cached too,
-    /// and so are SQL errors, because Query returns null for them. A record added later is not
+    /// but a SQL error or a missing connection is not (see ZPamieci). A record added later is not
     /// found until WyczyscCache is called.
     /// </summary>
     private readonly ConcurrentDictionary<string, int?> _cache = new(StringComparer.OrdinalIgnoreCase);
@@ -35,7 +35,7 @@ public class LookupService : ILookupService
         var klucz = "kh:" + symbol.Trim();
         // GetOrAdd may run the query more than once for the same key under concurrent calls; only
         // one result is kept.
-        return _cache.GetOrAdd(klucz, _ =>
+        return ZPamieci(klucz, _ =>
             Query<int?>("SELECT TOP 1 kh_Id FROM kh__Kontrahent WHERE kh_Symbol = @v AND kh_Zablokowany = 0",
                 new { v = symbol.Trim() }));
     }
@@ -44,7 +44,7 @@ public class LookupService : ILookupService
     {
         if (string.IsNullOrWhiteSpace(kodOrNazwa)) return null;
         var klucz = "kraj:" + kodOrNazwa.Trim();
-        return _cache.GetOrAdd(klucz, _ =>
+        return ZPamieci(klucz, _ =>
         {
             var v = kodOrNazwa.Trim();
             // A match on the code wins over a match on the name.
@@ -58,7 +58,7 @@ public class LookupService : ILookupService
     {
         if (string.IsNullOrWhiteSpace(symbolOrStawka)) return null;
         var klucz = "vat:" + symbolOrStawka.Trim();
-        return _cache.GetOrAdd(klucz, _ =>
+        return ZPamieci(klucz, _ =>
         {
             var v = symbolOrStawka.Trim();
             var id = Query<int?>("SELECT TOP 1 vat_Id FROM sl_StawkaVAT WHERE vat_Symbol = @v AND vat_CzyWidoczna = 1", new { v });
@@ -75,7 +75,7 @@ public class LookupService : ILookupService
     {
         if (string.IsNullOrWhiteSpace(nazwaOrProcent)) return null;
         var klucz = "rabat:" + nazwaOrProcent.Trim();
-        return _cache.GetOrAdd(klucz, _ =>
+        return ZPamieci(klucz, _ =>
         {
             var v = nazwaOrProcent.Trim();
             // Najpierw po nazwie, potem po wartości procentowej ("10", "10%", "10.00")
@@ -91,14 +91,14 @@ public class LookupService : ILookupService
     {
         if (string.IsNullOrWhiteSpace(nazwa)) return null;
         var klucz = "model:" + nazwa.Trim();
-        return _cache.GetOrAdd(klucz, _ => Query<int?>("SELECT TOP 1 mdt_Id FROM sl_ModelTw WHERE mdt_Nazwa = @v", new { v = nazwa.Trim() }));
+        return ZPamieci(klucz, _ => Query<int?>("SELECT TOP 1 mdt_Id FROM sl_ModelTw WHERE mdt_Nazwa = @v", new { v = nazwa.Trim() }));
     }
 
     public int? RozwiazKodAkcyzowy(string wartosc)
     {
         if (string.IsNullOrWhiteSpace(wartosc)) return null;
         var klucz = "akcyza:" + wartosc.Trim();
-        return _cache.GetOrAdd(klucz, _ => Query<int?>(
+        return ZPamieci(klucz, _ => Query<int?>(
             "SELECT TOP 1 slkwa_Id FROM sl_KodWyrobuAkcyzowego WHERE slkwa_Wartosc = @v AND slkwa_Aktywna = 1",
             new { v = wartosc.Trim() }));
     }
@@ -107,16 +107,25 @@ public class LookupService : ILookupService
     {
         if (string.IsNullOrWhiteSpace(nazwa)) return null;
         var klucz = "khgrupa:" + nazwa.Trim();
-        return _cache.GetOrAdd(klucz, _ => Query<int?>("SELECT TOP 1 grk_Id FROM sl_GrupaKh WHERE grk_Nazwa = @v", new { v = nazwa.Trim() }));
+        return ZPamieci(klucz, _ => Query<int?>("SELECT TOP 1 grk_Id FROM sl_GrupaKh WHERE grk_Nazwa = @v", new { v = nazwa.Trim() }));
+    }
+
+    /// <summary>
+    /// A query that throws (a SQL error or no connection) gives null to the caller, but GetOrAdd
+    /// stores nothing then, so the next call asks the database again.
+    /// </summary>
+    private int? ZPamieci(string klucz, Func<string, int?> zapytanie)
+    {
+        try { return _cache.GetOrAdd(klucz, zapytanie); }
+        catch { return null; }
     }
 
     private T? Query<T>(string sql, object param)
     {
         var conn = _sfera.Connection;
-        // With no connection the result is null, and the caller caches that as a miss.
-        if (conn is null) return default;
+        if (conn is null) throw new InvalidOperationException("Brak połączenia z bazą");
         try { return conn.QueryFirstOrDefault<T>(sql, param); }
-        catch (Exception ex) { Log.Warning(ex, "Lookup SQL error: {Sql}", sql); return default; }
+        catch (Exception ex) { Log.Warning(ex, "Lookup SQL error: {Sql}", sql); throw; }
     }
 
     /// <summary>

@@ -118,8 +118,11 @@ public class SferaService : IGtSferaService, ISferaService
         {
             Log.Error(ex, "Błąd podczas łączenia z Sferą");
             LastError = ex.Message;
-            // Both fields are cleared so IsConnected reports false and the next Connect starts
-            // over.
+            // A session already started is ended and the connection released, as in Disconnect,
+            // before both fields are cleared so IsConnected reports false and the next Connect
+            // starts over.
+            try { _connection?.Dispose(); _subiekt?.Zakoncz(); }
+            catch (Exception exZ) { Log.Warning(exZ, "Błąd podczas zamykania nieudanego połączenia"); }
             _subiekt = null;
             _connection = null;
             return false;

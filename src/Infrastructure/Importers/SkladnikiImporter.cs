@@ -26,7 +26,7 @@ namespace SubiektGTTools.Infrastructure.Sfera
                     // close is ignored.
                     try { komplet.Zamknij(); } catch { }
                     rec.WynikSukces = false;
-                    rec.WynikUwagi = $"'{rec.sk_SymbolKomplet}' nie jest kompletem (rodzaj={komplet.Rodzaj})";
+                    rec.WynikUwagi = $"'{rec.sk_SymbolKomplet}' nie jest kompletem (rodzaj={rodzaj})";
                     return;
                 }
 

@@ -79,12 +79,12 @@ public class KontrahenciImporter
                     try
                     {
                         // Element(1) is removed until Liczba reaches 0, so the collection is
-                        // indexed from 1. A failure ends the loop with the remaining entries kept,
-                        // and it is only logged as a warning.
+                        // indexed from 1. A failure ends the loop with the remaining entries kept;
+                        // it is logged as a warning and noted on the row.
                         while ((int)kontrahent.Cechy.Liczba > 0)
                             kontrahent.Cechy.Element(1).Usun(); // Usuń pierwszy element
                     }
-                    catch (Exception exc) { Log.Warning(exc, "Błąd usuwania cech klienta"); }
+                    catch (Exception exc) { k.WynikUwagi += "Usuwanie cech,"; Log.Warning(exc, "Błąd usuwania cech klienta"); }
                 }
                 if (opcje.UsunTelefonjKlientow)
                 {
@@ -93,7 +93,7 @@ public class KontrahenciImporter
                         while ((int)kontrahent.Telefony.Liczba > 0)
                             kontrahent.Telefony.Element(1).Usun(); // Usuń pierwszy element
                     }
-                    catch (Exception exc) { Log.Warning(exc, "Błąd usuwania telefonów klienta"); }
+                    catch (Exception exc) { k.WynikUwagi += "Usuwanie telefonów,"; Log.Warning(exc, "Błąd usuwania telefonów klienta"); }
                 }
                 PiszKontrahenta(kontrahent, k);
             }
