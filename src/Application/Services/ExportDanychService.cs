@@ -1,8 +1,6 @@
-using System.IO;
 using System.Text;
 using ClosedXML.Excel;
 using Dapper;
-using Microsoft.Data.SqlClient;
 using Serilog;
 using SubiektGTTools.Domain.Models;
 
@@ -353,7 +351,7 @@ public class ExportDanychService : IExportDanychService
 
         // Any format other than Csv writes XLSX.
         if (format == ExportFormat.Csv)
-            WypisznCsv(sciezka, exportable, rows);
+            WypiszCsv(sciezka, exportable, rows);
         else
             WypiszXlsx(sciezka, exportable, rows);
     }
@@ -478,7 +476,7 @@ public class ExportDanychService : IExportDanychService
     // Zapis CSV
     // ------------------------------------------------------------------
 
-    private static void WypisznCsv(string sciezka, List<SubiektField> pola,
+    private static void WypiszCsv(string sciezka, List<SubiektField> pola,
         List<IDictionary<string, object?>> rows)
     {
         // The BOM (true) lets Excel recognise the file as UTF-8 so non-ASCII letters display

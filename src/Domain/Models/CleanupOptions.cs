@@ -11,4 +11,4 @@ public record CleanupOptions(
     bool UsunJednostkiMiar,
     bool ZastapKodyDodatkowe,
     bool UsunCechyKlientow,
-    bool UsunTelefonjKlientow);
+    bool UsunTelefonyKlientow);

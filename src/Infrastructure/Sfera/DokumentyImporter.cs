@@ -15,7 +15,7 @@ namespace SubiektGTTools.Infrastructure.Sfera
     /// </summary>
     public class DokumentyImporter
     {
-        private IGtSferaService _sferaService;
+        private readonly IGtSferaService _sferaService;
 
         public DokumentyImporter(IGtSferaService sferaService)
         {
@@ -164,12 +164,12 @@ UNION SELECT tw_PodstKodKresk FROM tw__Towar WHERE tw_PodstKodKresk IN @paczka";
                         krok = "Stawka VAT";
                         // The rate id is read only when rate text was given. Passing the current
                         // id lets the match keep it, and VatId is written only when it changes.
-                        object stawkaId = string.IsNullOrWhiteSpace(p.ob_StawkaVat) ? null! : (object)poz.VatId;
+                        object stawkaId = string.IsNullOrWhiteSpace(p.ob_StawkaVat) ? null! : poz.VatId;
                         if (stawkaId != null && stawkaId is not DBNull)
                         {
-                            int stawkaId2 = Convert.ToInt32(stawkaId);
-                            int nowaId = ZnajdzStawkeVat(stawki, p.ob_StawkaVat, stawkaId2);
-                            if (nowaId != stawkaId2)
+                            int biezacaId = Convert.ToInt32(stawkaId);
+                            int nowaId = ZnajdzStawkeVat(stawki, p.ob_StawkaVat, biezacaId);
+                            if (nowaId != biezacaId)
                                 poz.VatId = nowaId;
                         }
 

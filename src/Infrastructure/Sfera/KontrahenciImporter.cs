@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using Dapper;
-using Microsoft.Data.SqlClient;
 using Serilog;
 using SubiektGTTools.Application.Services;
 using SubiektGTTools.Domain.Models;
@@ -86,7 +83,7 @@ public class KontrahenciImporter
                     }
                     catch (Exception exc) { k.WynikUwagi += "Usuwanie cech,"; Log.Warning(exc, "Błąd usuwania cech klienta"); }
                 }
-                if (opcje.UsunTelefonjKlientow)
+                if (opcje.UsunTelefonyKlientow)
                 {
                     try
                     {
@@ -135,10 +132,8 @@ public class KontrahenciImporter
             // 51. A non-blank adr_NazwaPelna is written next and overrides NazwaPelna.
             if (!string.IsNullOrWhiteSpace(k.adr_Nazwa))
             {
-                var nazwa255 = k.adr_Nazwa.Length > 255 ? k.adr_Nazwa[..255] : k.adr_Nazwa;
-                knt.NazwaPelna = nazwa255;
-                var nazwa512 = k.adr_Nazwa.Length > 51 ? k.adr_Nazwa[..51] : k.adr_Nazwa; 
-                knt.Nazwa = nazwa512;
+                knt.NazwaPelna = k.adr_Nazwa.Length > 255 ? k.adr_Nazwa[..255] : k.adr_Nazwa;
+                knt.Nazwa = k.adr_Nazwa.Length > 51 ? k.adr_Nazwa[..51] : k.adr_Nazwa;
             }
             if (!string.IsNullOrWhiteSpace(k.adr_NazwaPelna)) knt.NazwaPelna = k.adr_NazwaPelna.Length > 255 ? k.adr_NazwaPelna[..255] : k.adr_NazwaPelna;
 

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 using SubiektGTTools.Domain.Models;
 
 using Serilog;
@@ -23,7 +20,7 @@ public partial class TowaryImporter
         // wartości z rekordu w kolejności pozycji kolumnowych (Ceny[1..10]).
         var poziomy = new (decimal netto, decimal zysk, decimal narzut, decimal marza, decimal brutto)[]
         {
-            default, // indeks 0 nieUżywany
+            default, // indeks 0 nieużywany
             (t.tc_CenaNetto1,  t.tc_Zysk1,  t.tc_Narzut1,  t.tc_Marza1,  t.tc_CenaBrutto1),
             (t.tc_CenaNetto2,  t.tc_Zysk2,  t.tc_Narzut2,  t.tc_Marza2,  t.tc_CenaBrutto2),
             (t.tc_CenaNetto3,  t.tc_Zysk3,  t.tc_Narzut3,  t.tc_Marza3,  t.tc_CenaBrutto3),

@@ -1,8 +1,4 @@
-using SubiektGTTools.Application.Services;
 using SubiektGTTools.Domain.Models;
-using Microsoft.Data.SqlClient;
-using Dapper;
-using System;
 using Serilog;
 
 namespace SubiektGTTools.Infrastructure.Sfera;
@@ -25,13 +21,11 @@ public partial class TowaryImporter
             // Symbol i symbol u dostawcy — maks. 20 znaków
             if (towar.tw_Symbol != null)
             {
-                string phpSymbol = towar.tw_Symbol.Length > 20 ? towar.tw_Symbol[..20] : towar.tw_Symbol;
-                tw.Symbol = phpSymbol;
+                tw.Symbol = towar.tw_Symbol.Length > 20 ? towar.tw_Symbol[..20] : towar.tw_Symbol;
             }
             if (towar.tw_DostSymbol != null)
             {
-                string phpDostSymbol = towar.tw_DostSymbol.Length > 20 ? towar.tw_DostSymbol[..20] : towar.tw_DostSymbol;
-                tw.SymbolUDostawcy = phpDostSymbol;
+                tw.SymbolUDostawcy = towar.tw_DostSymbol.Length > 20 ? towar.tw_DostSymbol[..20] : towar.tw_DostSymbol;
             }
 
             // NAZWA TOWARU
@@ -41,16 +35,14 @@ public partial class TowaryImporter
                 // Truncation happens before the line breaks and outer spaces are removed, so the
                 // stored name can be shorter than 50. For example, a 60-character name with "\r\n"
                 // inside its first 50 characters ends up with 48.
-                string phpNazwa = towar.tw_Nazwa.Length > 50 ? towar.tw_Nazwa[..50] : towar.tw_Nazwa;
-                phpNazwa = phpNazwa.Replace("\n", "").Replace("\r", "").Trim();
-                tw.Nazwa = phpNazwa;
+                string nazwa = towar.tw_Nazwa.Length > 50 ? towar.tw_Nazwa[..50] : towar.tw_Nazwa;
+                tw.Nazwa = nazwa.Replace("\n", "").Replace("\r", "").Trim();
             }
 
             // OPIS (varchar 250)
             if (towar.tw_Opis != null)
             {
-                string phpOpis = towar.tw_Opis.Length > 250 ? towar.tw_Opis[..250] : towar.tw_Opis;
-                tw.Opis = phpOpis;
+                tw.Opis = towar.tw_Opis.Length > 250 ? towar.tw_Opis[..250] : towar.tw_Opis;
             }
 
             // STAWKA VAT — przypisywanie ID VAT-u sprzedaży
@@ -88,8 +80,7 @@ public partial class TowaryImporter
             // Przelicznik 0 zastępowany przez 1
             if (towar.tw_JednMiary != null) 
             {
-                string phpJedn = towar.tw_JednMiary.Length > 10 ? towar.tw_JednMiary.Substring(0, 10) : towar.tw_JednMiary;
-                tw.Miary.Podstawowa = phpJedn;
+                tw.Miary.Podstawowa = towar.tw_JednMiary.Length > 10 ? towar.tw_JednMiary.Substring(0, 10) : towar.tw_JednMiary;
             }
 
             try
@@ -97,8 +88,8 @@ public partial class TowaryImporter
                 if (towar.tw_SprzedazJm != null)
                 {
                     // Obcinamy Jm sprzedaży
-                    string phpSprzJm = towar.tw_SprzedazJm.Length > 10 ? towar.tw_SprzedazJm.Substring(0, 10) : towar.tw_SprzedazJm;
-                    dynamic przeliczJmSprzedaz = tw.Miary.Dodaj(phpSprzJm);
+                    string jmSprzedazy = towar.tw_SprzedazJm.Length > 10 ? towar.tw_SprzedazJm.Substring(0, 10) : towar.tw_SprzedazJm;
+                    dynamic przeliczJmSprzedaz = tw.Miary.Dodaj(jmSprzedazy);
                     // A conversion factor of 0 becomes 1, for example 0 → 1 and 12 → 12. Negative
                     // factors are passed on as given.
                     przeliczJmSprzedaz.Przelicznik = towar.tw_SprzedazJmPrzelicznik == 0 ? 1 : towar.tw_SprzedazJmPrzelicznik;
@@ -111,8 +102,8 @@ public partial class TowaryImporter
                 if (towar.tw_ZakupJm != null)
                 {
                     // Obcinamy Jm zakupu
-                    string phpZakJm = towar.tw_ZakupJm.Length > 10 ? towar.tw_ZakupJm.Substring(0, 10) : towar.tw_ZakupJm;
-                    dynamic przeliczJmZakup = tw.Miary.Dodaj(phpZakJm);
+                    string jmZakupu = towar.tw_ZakupJm.Length > 10 ? towar.tw_ZakupJm.Substring(0, 10) : towar.tw_ZakupJm;
+                    dynamic przeliczJmZakup = tw.Miary.Dodaj(jmZakupu);
                     przeliczJmZakup.Przelicznik = towar.tw_ZakupJmPrzelicznik == 0 ? 1 : towar.tw_ZakupJmPrzelicznik;
                 }
             }
@@ -141,8 +132,7 @@ public partial class TowaryImporter
             // WWW (varchar 255)
             if (towar.tw_WWW != null)
             {
-                string phpWww = towar.tw_WWW.Length > 255 ? towar.tw_WWW.Substring(0, 255) : towar.tw_WWW;
-                tw.WWW = phpWww;
+                tw.WWW = towar.tw_WWW.Length > 255 ? towar.tw_WWW.Substring(0, 255) : towar.tw_WWW;
             }
 
             // Cechy
@@ -183,8 +173,7 @@ public partial class TowaryImporter
                         tw.PoleWlasne[def.Nazwa] = "";
                     else
                     {
-                        var phpVal = wartosc.Length > 255 ? wartosc[..255] : wartosc;
-                        tw.PoleWlasne[def.Nazwa] = phpVal;
+                        tw.PoleWlasne[def.Nazwa] = wartosc.Length > 255 ? wartosc[..255] : wartosc;
                     }
                 }
                 catch (Exception ex)
@@ -269,16 +258,16 @@ public partial class TowaryImporter
             catch (Exception ex) { towar.WynikUwagi += "Objetosc,"; Log.Warning(ex, "Objetosc"); }
 
             // --- Stringowe ---
-            try { if (towar.tw_PKWiU != null) { string p = towar.tw_PKWiU.Length > 20 ? towar.tw_PKWiU[..20] : towar.tw_PKWiU; tw.PKWiU = p; } }
+            try { if (towar.tw_PKWiU != null) tw.PKWiU = towar.tw_PKWiU.Length > 20 ? towar.tw_PKWiU[..20] : towar.tw_PKWiU; }
             catch (Exception ex) { towar.WynikUwagi += "PKWiU,"; Log.Warning(ex, "PKWiU"); }
 
-            try { if (towar.tw_SWW != null) { string p = towar.tw_SWW.Length > 20 ? towar.tw_SWW[..20] : towar.tw_SWW; tw.SWW = p; } }
+            try { if (towar.tw_SWW != null) tw.SWW = towar.tw_SWW.Length > 20 ? towar.tw_SWW[..20] : towar.tw_SWW; }
             catch (Exception ex) { towar.WynikUwagi += "SWW,"; Log.Warning(ex, "SWW"); }
             
-            try { if (towar.tw_KodTowaru != null) { string p = towar.tw_KodTowaru.Length > 20 ? towar.tw_KodTowaru[..20] : towar.tw_KodTowaru; tw.IntrastatKodWgCN = p; } }
+            try { if (towar.tw_KodTowaru != null) tw.IntrastatKodWgCN = towar.tw_KodTowaru.Length > 20 ? towar.tw_KodTowaru[..20] : towar.tw_KodTowaru; }
             catch (Exception ex) { towar.WynikUwagi += "IntrastatKodWgCN,"; Log.Warning(ex, "IntrastatKodWgCN"); }
             
-            try { if (towar.tw_JednStanMin != null) { string p = towar.tw_JednStanMin.Length > 10 ? towar.tw_JednStanMin[..10] : towar.tw_JednStanMin; tw.StanMinJm = p; } }
+            try { if (towar.tw_JednStanMin != null) tw.StanMinJm = towar.tw_JednStanMin.Length > 10 ? towar.tw_JednStanMin[..10] : towar.tw_JednStanMin; }
             catch (Exception ex) { towar.WynikUwagi += "StanMinJm,"; Log.Warning(ex, "StanMinJm"); }
 
             // --- Słowniki i aktywność ---

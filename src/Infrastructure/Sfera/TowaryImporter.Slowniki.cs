@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using Dapper;
 using Serilog;
 using SubiektGTTools.Application.Services;
@@ -203,8 +201,7 @@ namespace SubiektGTTools.Infrastructure.Sfera
                 {
                     // The marking text is stored as an integer bitmask. A conversion failure is
                     // recorded as "OznaczenieJpkVat," and the field stays unchanged.
-                    int bitmask = LookupService.OznaczenieJpkVatToBitmask(towar.OznaczenieJpkVat);
-                    tw.OznaczenieJpkVat = bitmask;
+                    tw.OznaczenieJpkVat = LookupService.OznaczenieJpkVatToBitmask(towar.OznaczenieJpkVat);
                 }
                 catch (Exception ex)
                 {
