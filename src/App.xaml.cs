@@ -1,4 +1,3 @@
-using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using SubiektGTTools.Application.Services;
 using SubiektGTTools.Platforma;

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using Dapper;
 using Serilog;
-using SubiektGTTools.Core;
 
 namespace SubiektGTTools.Application.Services;
 

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Data.SqlClient;
@@ -24,9 +23,7 @@ public class SferaService : IGtSferaService, ISferaService
     public string? Operator { get; private set; }
 
     /// <summary>
-    /// NIP podmiotu z konfiguracji Sfery (Subiekt.Podmiot.Nip),
-    /// używany do rozszerzonego parametru call-in operacji e-Doręczeń
-    /// (pkt 13 załącznika Wersja API - eDoreczenia).
+    /// NIP podmiotu z konfiguracji Sfery (Subiekt.Podmiot.Nip).
     /// </summary>
     public string? Nip
     {

@@ -1,7 +1,5 @@
 using SubiektGTTools.Domain.Models;
-using SubiektGTTools.Infrastructure.Sfera;
 using Serilog;
-using System;
 
 namespace SubiektGTTools.Infrastructure.Sfera
 {

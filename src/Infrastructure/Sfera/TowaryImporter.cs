@@ -1,7 +1,3 @@
-using ClosedXML.Excel;
-
-using Microsoft.Extensions.DependencyInjection;
-
 using SubiektGTTools.Application.Services;
 
 namespace SubiektGTTools.Infrastructure.Sfera;
