@@ -4,7 +4,7 @@ using SubiektGTTools.Domain.Models;
 
 namespace SubiektGTTools.Tests;
 
-/// <summary>J6: grupy, lista rekordów z filtrem i eksport do CSV i XLSX z bazy stand-inu.</summary>
+/// <summary>Grupy, lista rekordów z filtrem i eksport do CSV i XLSX z bazy stand-inu.</summary>
 public class EksportTests
 {
     private static void Dane(Stanowisko s) => s.Sql("""

@@ -8,7 +8,7 @@ public class ImportTests
     internal static readonly CleanupOptions BezCzyszczenia = new(false, false, false, false, false, false, false, false);
 
     [Fact]
-    public async Task J2_NowyTowarZeWszystkimiPolamiIAktualizacjaIstniejacego()
+    public async Task NowyTowarZeWszystkimiPolamiIAktualizacjaIstniejacego()
     {
         using var s = new Stanowisko(gt => gt.PoziomyCen = [3, 1]);
         s.Sql("""
@@ -47,7 +47,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void J3_KontrahentDopasowanyPoNipIeZakladanyNowy()
+    public void KontrahentDopasowanyPoNipIZakladanyNowy()
     {
         using var s = new Stanowisko();
         var id = s.Kontrahent("ABC", k => { k.NIP = "1234567890"; k.Nazwa = "Stara"; });
@@ -66,7 +66,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void J4_SkladnikKompletuZIlosciaZeroJakoJeden()
+    public void SkladnikKompletuZIlosciaZeroJakoJeden()
     {
         using var s = new Stanowisko();
         s.Towar("KPL", rodzaj: 8);
@@ -101,7 +101,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void J5_PozycjeDokumentuPoKodzieKreskowym()
+    public void PozycjeDokumentuPoKodzieKreskowym()
     {
         using var s = new Stanowisko();
         Dokumenty(s);
@@ -124,7 +124,7 @@ public class ImportTests
     }
 
     [Fact]
-    public async Task J8_OdswiezenieSlownikowINazwZBazy()
+    public async Task OdswiezenieSlownikowINazwZBazy()
     {
         using var s = new Stanowisko();
         Assert.Null(s.Slowniki.RozwiazGrupeKontrahenta("VIP"));
@@ -149,7 +149,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void J9_BladSferyOpisanyZTabeli()
+    public void BladSferyOpisanyZTabeli()
     {
         using var s = new Stanowisko();
         // Towar jest w bazie, ale Sfera go nie wczyta.

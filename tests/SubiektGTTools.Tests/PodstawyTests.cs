@@ -15,7 +15,7 @@ public class PodstawyTests
     [Fact]
     public void SferaBledy_OpisujeKodZTresciLubZHResult()
     {
-        // Kod w treści komunikatu (J9) — opis z SferaBledy.tsv.
+        // Kod w treści komunikatu — opis z SferaBledy.tsv.
         Assert.Equal("Subiekt odrzucił wartość: nieprawidłowy argument. (0x80070057)",
             SferaBledy.Opisz(new Exception("Wywołanie nie powiodło się (HRESULT: 0x80070057)")));
         // Kod tylko w HResult wyjątku.

@@ -53,7 +53,7 @@ public class RegulyTests
     }
 
     [Fact]
-    public void Czyszczenie_OproznaKolekcjePrzedZapisem()
+    public void Czyszczenie_OprozniaKolekcjePrzedZapisem()
     {
         using var s = new Stanowisko();
         s.Towar("X");
